@@ -1,0 +1,16 @@
+namespace SELDERIA.Helpers
+{
+    public class Constantes
+    {
+        #region Variables
+        public Constantes()
+        {
+
+        }
+        public static string UrlBase { get; } = "https://hr-portal.example";
+        public static string ServicePrefix { get; } = "/api";
+        public static string TokenType { get; } = "bearer";
+        public static string CodPrograma { get; } = "102";
+        #endregion
+    }
+}
