@@ -6,8 +6,6 @@ using SELDERIA.Common.Services;
 using SELDERIA.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Xamarin.Forms.PlatformConfiguration;
-using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 
 namespace SELDERIA.Views
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using SELDERIA.Common.Entities;
-using SELDERIA.Common.Net;
 using SELDERIA.Common.Services;
 using SELDERIA.Helpers;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using SELDERIA.Common.Entities;
 using SELDERIA.Common.Services;
 using SELDERIA.Helpers;
-using SELDERIA.Models;
 using Lottie.Forms;
 using System;
 using System.Collections.Generic;
@@ -11,8 +10,6 @@ using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
 using SignaturePad.Forms;
 using Xamarin.Essentials;
-using Xamarin.Forms.PlatformConfiguration;
-using SELDERIA.Common.Models;
 using Xamarin.Forms.Xaml;
 
 namespace SELDERIA.Views

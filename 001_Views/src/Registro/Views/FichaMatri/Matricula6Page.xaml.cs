@@ -1,5 +1,3 @@
-using SELDERIA.Clases;
-using SELDERIA.Common.Model;
 using SELDERIA.Common.Services;
 using SELDERIA.Helpers;
 using System;
@@ -45,7 +43,7 @@ namespace SELDERIA.Views
 
                     if (id > 0)
                     {
-                        await Navigation.PushAsync(new Matricula5Page());
+                        await Navigation.PushAsync(new FichaMatricula.MatriculaFile());
                         this.lbAdvertencia.IsVisible = false;
                     }
                     else if (id == -2)
