@@ -119,13 +119,13 @@ namespace Xamarin.Forms.Xaml
             {
                 ContextRootAssembly = Root.GetType().Assembly;
                 if (e.Name.NamespaceName == XNs) throw Error(e, null);
+                if (e.Name == XName.Get("StaticResource", FormsNs)) return Resource(e, (string)e.Attribute("Key"));
                 var type = ResolveType(e.Name.NamespaceName, e.Name.LocalName, e);
                 if (type == typeof(DataTemplate))
                 {
                     var content = e.Elements().Single();
                     return new DataTemplate { Factory = item => new Context { File = File, Root = Root, BindingSource = item, InTemplate = true }.Create(content) };
                 }
-                if (type.Name == "StaticResource" && type.Namespace == "Xamarin.Forms") return Resource(e, (string)e.Attribute("Key"));
                 if (!e.HasElements && !string.IsNullOrWhiteSpace(e.Value) && type.IsValueType) return Convert(e.Value.Trim(), type, e);
                 var args = e.Element(XName.Get("Arguments", XNs))?.Elements().Select(Create).ToArray() ?? new object[0];
                 object obj;
