@@ -126,13 +126,13 @@ namespace Xamarin.Forms
                 page.SendAppearing();
                 return true;
             }
-            var web = Visible(Resolve(Application.Current?.MainPage, true)).Keys.OfType<WebView>().FirstOrDefault(w => w.Source != null && w.Loaded != w.Source);
+            var web = Visible(Resolve(Application.Current?.MainPage, true), true).Keys.OfType<WebView>().FirstOrDefault(w => w.Source != null && w.Loaded != w.Source);
             if (web == null) return false;
             web.Load();
             return true;
         }
 
-        private static Dictionary<Element, string> Visible(Page page)
+        private static Dictionary<Element, string> Visible(Page page, bool hiddenToo = false)
         {
             var names = new Dictionary<Element, string>();
             if (page == null) return names;
@@ -141,7 +141,7 @@ namespace Xamarin.Forms
             var visible = new Dictionary<Element, string>();
             void Walk(Element e)
             {
-                if (e == null || e is VisualElement v && !v.IsVisible) return;
+                if (e == null || e is VisualElement v && !v.IsVisible && !hiddenToo) return;
                 visible[e] = names.TryGetValue(e, out var n) ? n : null;
                 foreach (var c in e.VisualChildren()) Walk(c);
             }

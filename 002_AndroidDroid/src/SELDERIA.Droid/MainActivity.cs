@@ -9,8 +9,15 @@ namespace SELDERIA.Droid
     {
         public static void Main(string[] args)
         {
-            Forms.Init(typeof(MainActivity).Assembly);
+            OnCreate();
             Screen.Run(() => new App(), Console.In, Console.Out);
+        }
+
+        // what the platform gives an app before it starts: Forms with the head's services, and the app's documents folder
+        public static void OnCreate()
+        {
+            Forms.Init(typeof(MainActivity).Assembly);
+            Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create);
         }
     }
 }
