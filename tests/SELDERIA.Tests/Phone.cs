@@ -18,7 +18,7 @@ namespace SELDERIA.Tests
     // stand-in on a loopback port that SELDERIA_URLBASE points at, HOME in a new temporary folder.
     public sealed class Phone : IDisposable
     {
-        private static readonly string Url = PickUrl();
+        public static readonly string Url = PickUrl();
         private readonly WebApplication _server;
         private readonly Screen _screen;
         public readonly PortalStore Portal;
