@@ -43,7 +43,8 @@ namespace Xamarin.Forms.Xaml
             if (!map.TryGetValue(root.GetType().FullName, out var page))
                 throw new XamlParseException("no XAML for " + root.GetType().FullName);
             var ctx = new Context { File = page.Item1, Root = root };
-            ctx.Apply(root, page.Item2.Root);
+            try { ctx.Apply(root, page.Item2.Root); }
+            catch (XamlParseException ex) when (!ex.Message.StartsWith(page.Item1)) { throw new XamlParseException(page.Item1 + ": " + ex.Message, ex); }
             return ctx.Names;
         }
 
@@ -211,14 +212,15 @@ namespace Xamarin.Forms.Xaml
                 else p.SetValue(obj, Convert(child, p.PropertyType, e));
             }
 
-            // Owner.Property: through the owner's static SetProperty where it has one, else kept as is
+            // Owner.Property: through the owner's static SetProperty; the layouts' bounds and constraints are kept as they are
             private void Attach(object obj, XElement e, string qualified, object value)
             {
                 var dot = qualified.IndexOf('.');
                 var owner = ResolveType(e.GetDefaultNamespace().NamespaceName, qualified.Substring(0, dot), e);
                 var setter = owner.GetMethod("Set" + qualified.Substring(dot + 1), BindingFlags.Public | BindingFlags.Static);
                 if (setter != null) setter.Invoke(null, new[] { obj, Convert(value, setter.GetParameters()[1].ParameterType, e) });
-                else ((BindableObject)obj).Attached[qualified] = value;
+                else if (owner == typeof(AbsoluteLayout) || owner == typeof(RelativeLayout)) ((BindableObject)obj).Attached[qualified] = value;
+                else throw Error(e, qualified);
             }
 
             private object Value(string text, XElement e)
