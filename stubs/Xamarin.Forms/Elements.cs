@@ -49,7 +49,6 @@ namespace Xamarin.Forms
         public Thickness Margin { get; set; }
         public LayoutOptions HorizontalOptions { get; set; }
         public LayoutOptions VerticalOptions { get; set; }
-        public IList<TapGestureRecognizer> GestureRecognizers { get; } = new List<TapGestureRecognizer>();
     }
 
     [ContentProperty("Children")]

@@ -109,7 +109,6 @@ namespace Xamarin.Forms.Xaml
             public string File;
             public object Root;
             public object BindingSource;
-            public bool InTemplate;
             public readonly Dictionary<string, object> Names = new Dictionary<string, object>();
 
             private XamlParseException Error(XElement e, string attribute, Exception inner = null) =>
@@ -125,7 +124,7 @@ namespace Xamarin.Forms.Xaml
                 if (type == typeof(DataTemplate))
                 {
                     var content = e.Elements().Single();
-                    return new DataTemplate { Factory = item => new Context { File = File, Root = Root, BindingSource = item, InTemplate = true }.Create(content) };
+                    return new DataTemplate { Factory = item => new Context { File = File, Root = Root, BindingSource = item }.Create(content) };
                 }
                 if (!e.HasElements && !string.IsNullOrWhiteSpace(e.Value) && type.IsValueType) return Convert(e.Value.Trim(), type, e);
                 var args = e.Element(XName.Get("Arguments", XNs))?.Elements().Select(Create).ToArray() ?? new object[0];
