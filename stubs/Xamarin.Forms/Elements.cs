@@ -42,6 +42,15 @@ namespace Xamarin.Forms
         public double Opacity { get; set; } = 1;
         public Style Style { get => _style; set { _style = value; value?.Apply(this); } }
         internal string Off => IsEnabled ? "" : " (desactivado)";
+
+        // a tap on a button or an image button: only while it is enabled
+        internal string Tap(string verb, EventHandler clicked)
+        {
+            if (verb != "tap") return null;
+            if (!IsEnabled) return "desactivado";
+            clicked?.Invoke(this, EventArgs.Empty);
+            return "";
+        }
     }
 
     public class View : VisualElement
@@ -233,13 +242,7 @@ namespace Xamarin.Forms
         public string Text { get; set; }
         public event EventHandler Clicked;
         internal override string Describe(string name) => Line("Button", name, Text) + Off;
-        internal override string Act(string verb, string arg)
-        {
-            if (verb != "tap") return null;
-            if (!IsEnabled) return "desactivado";
-            Clicked?.Invoke(this, EventArgs.Empty);
-            return "";
-        }
+        internal override string Act(string verb, string arg) => Tap(verb, Clicked);
     }
 
     public class ImageButton : View
@@ -247,13 +250,7 @@ namespace Xamarin.Forms
         public ImageSource Source { get; set; }
         public event EventHandler Clicked;
         internal override string Describe(string name) => Line("ImageButton", name, Source?.ToString()) + Off;
-        internal override string Act(string verb, string arg)
-        {
-            if (verb != "tap") return null;
-            if (!IsEnabled) return "desactivado";
-            Clicked?.Invoke(this, EventArgs.Empty);
-            return "";
-        }
+        internal override string Act(string verb, string arg) => Tap(verb, Clicked);
     }
 
     public class Image : View

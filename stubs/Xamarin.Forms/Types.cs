@@ -177,7 +177,6 @@ namespace Xamarin.Forms
     {
         private static readonly List<Type> Types = new List<Type>();
         private static readonly Dictionary<Type, object> Instances = new Dictionary<Type, object>();
-        public static void Register<T>() where T : new() { lock (Types) if (!Types.Contains(typeof(T))) Types.Add(typeof(T)); }
         public static T Get<T>() where T : class
         {
             lock (Types)
