@@ -150,11 +150,11 @@ namespace SELDERIA.Common.Services
             {
                 var requestContent = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(urlBase);
 
                 string uri = servicePrefix + controller;
-                var response = await client.PostAsync(uri, requestContent);
+                using var response = await client.PostAsync(uri, requestContent);
                 var result = await response.Content.ReadAsStringAsync();
 
                 if (!response.IsSuccessStatusCode)
@@ -180,11 +180,11 @@ namespace SELDERIA.Common.Services
             {
                 var requestContent = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(urlBase);
 
                 string uri = servicePrefix + controller;
-                var response = await client.PostAsync(uri, requestContent);
+                using var response = await client.PostAsync(uri, requestContent);
                 var result = await response.Content.ReadAsStringAsync();
 
                 if (!response.IsSuccessStatusCode)
@@ -210,12 +210,12 @@ namespace SELDERIA.Common.Services
             {
                 var requestContent = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(urlBase);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(tokenType, accessToken);
 
                 string uri = servicePrefix + controller;
-                var response = await client.PostAsync(uri, requestContent);
+                using var response = await client.PostAsync(uri, requestContent);
                 var result = await response.Content.ReadAsStringAsync();
 
                 if (!response.IsSuccessStatusCode)
@@ -305,12 +305,12 @@ namespace SELDERIA.Common.Services
             {
                 var requestContent = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 client.BaseAddress = new Uri(urlBase);
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(tokenType, accessToken);
 
                 string uri = servicePrefix + controller;
-                var response = await client.PutAsync(uri, requestContent);
+                using var response = await client.PutAsync(uri, requestContent);
                 var result = await response.Content.ReadAsStringAsync();
 
                 if (!response.IsSuccessStatusCode)
