@@ -259,11 +259,12 @@ namespace SELDERIA.Tests
             Assert.Contains("PHOTO?", phone.Send("tap btnPickPerfil"));
             phone.Send(phone.Photo("perfil.jpg"));
             Assert.Contains("Label lbFrontal: Cargado", phone.Screen);
-            phone.Send("tap btnCaptureDocIde", phone.Photo("dni.png"), "tap btnPickRecibo", phone.Photo("recibo.jpg"), "tap btnGuardar");
+            phone.Send("tap btnCaptureDocIde", phone.Photo("dni.png"), "tap btnPickRecibo", phone.Photo("recibo.jpg"), "tap btnPickCVacunacion", phone.Photo("carnet.jpg"), "tap btnGuardar");
             Assert.Contains("(MatriculaFileEndPage) ===", phone.Screen);
             var d = Assert.Single(phone.Portal.PostulanteDocumentos);
             Assert.EndsWith("/api/ContenedorP/iqfapp-postulante-imagen/Perfil/40404040.jpg", d.cRutaPerfil);
             Assert.EndsWith("/Documento/40404040.png", d.cRutaDocumento);
+            Assert.EndsWith("/CarnetVacunacion/40404040.jpg", d.cRutaCarnetVacunacion);
             Assert.True(File.Exists(Path.Combine(phone.Home, "uploads", "Recibo", "40404040.jpg")));
             Assert.Equal("FD:40404040", Assert.Single(phone.Portal.LogPostulante).cUsuarioCreacion);
             phone.Send("tap btnFinalizar");

@@ -119,6 +119,44 @@ namespace SELDERIA.Tests
         }
 
         [Fact]
+        public void Documentos_AFailedUploadStoresNoRecord()
+        {
+            using var phone = new Phone();
+            phone.Portal.Postulantes.Add(new Postulante { cNumTipDocumento = "40404040" });
+            Directory.CreateDirectory(Path.Combine(phone.Home, "uploads"));
+            File.WriteAllText(Path.Combine(phone.Home, "uploads", "Recibo"), "");
+            phone.Send("tap Registrarse", "tap btnDocumentos", "type txtNrDoc 40404040", "tap btnPickPerfil", phone.Photo("a.jpg"),
+                "tap btnPickDocIde", phone.Photo("b.jpg"), "tap btnPickRecibo", phone.Photo("c.jpg"));
+            Assert.Contains("ALERT Error: Ocurrió un error.", phone.Send("tap btnGuardar"));
+            phone.Send("Aceptar");
+            Assert.Contains("(MatriculaFile) ===", phone.Screen);
+            Assert.Empty(phone.Portal.PostulanteDocumentos);
+        }
+
+        [Theory]
+        [InlineData(0)]
+        [InlineData(1)]
+        public void BoletasAndPapeletas_ShowAFailingPortal_AndGoOn(int item)
+        {
+            using var phone = new Phone();
+            phone.Employee();
+            var token = VariablesGlobales.Token;
+            VariablesGlobales.Token = "vencido";
+            Assert.Contains("ALERT Error: Código : 401", phone.Drawer(item));
+            phone.Send("Aceptar", item == 0 ? "tap imgButton23" : "");
+            VariablesGlobales.Token = token;
+            phone.Drawer(item);
+            VariablesGlobales.Token = "vencido";
+            Assert.Contains("ALERT Error: Código : 401", phone.Send("select listDatos 0"));
+            VariablesGlobales.Token = token;
+            phone.Send("Aceptar", "select listDatos 0", "sign signatureFirma");
+            VariablesGlobales.Token = "vencido";
+            Assert.Contains("ALERT Error: Código : 401", phone.Send("tap Aceptar"));
+            VariablesGlobales.Token = token;
+            Assert.Contains("ACTIONS", phone.Send("Aceptar", "select listDatos 0", "sign signatureFirma", "tap Aceptar"));
+        }
+
+        [Fact]
         public void Documentos_AndSalud_RefuseAnUnregisteredApplicant()
         {
             using var phone = new Phone();

@@ -99,6 +99,12 @@ namespace SELDERIA.Views.FichaMatricula
                 case 4:
                     VariablesGlobales.gvPostulanteDocumento.cRutaDocumentoHijo = URLImagen;
                     break;
+                case 5:
+                    VariablesGlobales.gvPostulanteDocumento.cRutaCarnetVacunacion = URLImagen;
+                    break;
+                case 6:
+                    VariablesGlobales.gvPostulanteDocumento.cRutaCertiAdulto = URLImagen;
+                    break;
                 default:
                     break;
             }
@@ -528,7 +534,7 @@ namespace SELDERIA.Views.FichaMatricula
                         await UpLoadFile(6, _frCertiAdulto, CarpetaCertiAdulto);
                     }
 
-                    if (IdRetornoPerfil + IdRetornoDocIdentidad + IdRetornoRecibo < 0)
+                    if (IdRetornoPerfil < 0 || IdRetornoDocIdentidad < 0 || IdRetornoRecibo < 0)
                     {
                         await DisplayAlert("Error", "Ocurrió un error.\nFavor de volver a intentarlo.", "Aceptar");
                         return;

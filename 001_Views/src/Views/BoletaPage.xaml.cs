@@ -43,7 +43,7 @@ namespace SELDERIA.Views
 
                 var lista = await _client.GetListAsync<List<Boleta>>(Constantes.UrlBase, Constantes.ServicePrefix, apirControler, Constantes.TokenType, VariablesGlobales.Token);
                 _lista = lista;
-                _AnioMax = _lista.Max(t => t.nAnio);
+                _AnioMax = _lista.Select(t => t.nAnio).DefaultIfEmpty(DateTime.Now.Year).Max();
                 _Anio = _AnioMax;
                 this.Title = "Boletas " + _Anio.ToString();
                 ObservableCollection<Boleta> boletas = new ObservableCollection<Boleta>(_lista.Where(x => x.nAnio == _Anio).ToList());
@@ -77,7 +77,16 @@ namespace SELDERIA.Views
                 nId = _entidad.nId,
             };
 
-            int nResult = await _client.PostAsync<int>(Constantes.UrlBase, Constantes.ServicePrefix, "/Boleta/FirmaVerificar", entidad, Constantes.TokenType, VariablesGlobales.Token);
+            int nResult = 0;
+            try
+            {
+                nResult = await _client.PostAsync<int>(Constantes.UrlBase, Constantes.ServicePrefix, "/Boleta/FirmaVerificar", entidad, Constantes.TokenType, VariablesGlobales.Token);
+            }
+            catch (APIException ex)
+            {
+                await DisplayAlert("Error", "Código : " + ex.StatusCode.ToString() + "\nMensaje: " + ex.Content, "Aceptar");
+                return;
+            }
 
             if (nResult == 1)
             {
@@ -294,6 +303,9 @@ namespace SELDERIA.Views
 
         private async void CambiarAnio_Clicked(object sender, EventArgs e)
         {
+            if (_lista == null)
+                return;
+
             if (_Anio >= 2022)
                 _Anio--;
 
@@ -333,7 +345,15 @@ namespace SELDERIA.Views
                 cUsuarioModificacion = VariablesGlobales.CodUsuario,
             };
 
-            nResult = await _client.PutAsync<int>(Constantes.UrlBase, Constantes.ServicePrefix, "/Boleta/ActualizarFirma", entidad, Constantes.TokenType, VariablesGlobales.Token);
+            try
+            {
+                nResult = await _client.PutAsync<int>(Constantes.UrlBase, Constantes.ServicePrefix, "/Boleta/ActualizarFirma", entidad, Constantes.TokenType, VariablesGlobales.Token);
+            }
+            catch (APIException ex)
+            {
+                await DisplayAlert("Error", "Código : " + ex.StatusCode.ToString() + "\nMensaje: " + ex.Content, "Aceptar");
+                return;
+            }
             if (nResult > 0)
             {
                 ProcesoDocumento();

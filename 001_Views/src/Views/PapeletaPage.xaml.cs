@@ -88,13 +88,22 @@ namespace SELDERIA.Views
             {
                 nId = _entidad.nId
             };
-            Int32 nVerificar = await _client.PostAsync<Int32>(
+            Int32 nVerificar = 0;
+            try
+            {
+                nVerificar = await _client.PostAsync<Int32>(
                            Constantes.UrlBase,
                            Constantes.ServicePrefix,
                            "/Papeleta/FirmaVerificar",
                            pa,
                            Constantes.TokenType,
                            VariablesGlobales.Token);
+            }
+            catch (APIException ex)
+            {
+                await DisplayAlert("Error", "Código : " + ex.StatusCode.ToString() + "\nMensaje: " + ex.Content, "Aceptar");
+                return;
+            }
             if (nVerificar == 1)
             {
 
@@ -343,13 +352,22 @@ namespace SELDERIA.Views
             };
 
 
-            Int32 li = await _client.PutAsync<Int32>(
+            Int32 li = 0;
+            try
+            {
+                li = await _client.PutAsync<Int32>(
                         Constantes.UrlBase,
                         Constantes.ServicePrefix,
                         "/Papeleta/ActualizarFirma",
                         pa,
                         Constantes.TokenType,
                         VariablesGlobales.Token);
+            }
+            catch (APIException ex)
+            {
+                await DisplayAlert("Error", "Código : " + ex.StatusCode.ToString() + "\nMensaje: " + ex.Content, "Aceptar");
+                return;
+            }
             if (li > 0)
             {
                 ProcesoDocumento();

@@ -116,10 +116,10 @@ namespace SELDERIA.Views
 
         void TxtLetras_TextChanged(object sender, TextChangedEventArgs e)
         {
-            bool isValid = Regex.IsMatch(e.NewTextValue, "^[a-zA-ZÀ-ú\\s]+$");
-            if (e.NewTextValue.Length > 0)
+            bool isValid = Regex.IsMatch(e.NewTextValue ?? "", "^[a-zA-ZÀ-ú\\s]+$");
+            if (e.NewTextValue?.Length > 0)
             {
-                ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                ((Entry)sender).Text = isValid ? e.NewTextValue : e.OldTextValue;
             }
         }
 

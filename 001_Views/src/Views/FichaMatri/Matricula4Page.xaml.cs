@@ -321,19 +321,19 @@ namespace SELDERIA.Views
 
         void TxtNombres_TextChanged(object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
-            bool isValid = Regex.IsMatch(e.NewTextValue, "^[a-zA-ZÀ-ú\\s]+$");
-            if (e.NewTextValue.Length > 0)
+            bool isValid = Regex.IsMatch(e.NewTextValue ?? "", "^[a-zA-ZÀ-ú\\s]+$");
+            if (e.NewTextValue?.Length > 0)
             {
-                ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                ((Entry)sender).Text = isValid ? e.NewTextValue : e.OldTextValue;
             }
         }
 
         void TxtApePaterno_TextChanged(object sender, Xamarin.Forms.TextChangedEventArgs e)
         {
-            bool isValid = Regex.IsMatch(e.NewTextValue, "^[a-zA-ZÀ-ú\\s]+$");
-            if (e.NewTextValue.Length > 0)
+            bool isValid = Regex.IsMatch(e.NewTextValue ?? "", "^[a-zA-ZÀ-ú\\s]+$");
+            if (e.NewTextValue?.Length > 0)
             {
-                ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                ((Entry)sender).Text = isValid ? e.NewTextValue : e.OldTextValue;
             }
         }
     }

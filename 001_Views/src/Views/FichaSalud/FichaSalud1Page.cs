@@ -40,7 +40,7 @@ namespace SELDERIA.Views.FichaSalud
         {
             try
             {
-                if (_listTipoDocumento != null) return;
+                if (_listFrecuencia != null) return;
 
                 _listTipoDocumento = await _client.GetListAsync<List<TipoDocumento>>(Constantes.UrlBase, Constantes.ServicePrefix, "/TipoDocumento");
                 cmbTipoDocumento.ItemsSource = _listTipoDocumento.Select(x => x.cDesAbrTipDoc).ToList();
@@ -71,10 +71,10 @@ namespace SELDERIA.Views.FichaSalud
 
         void TxtFamOtros_TextChanged(object sender, TextChangedEventArgs e)
         {
-            bool isValid = Regex.IsMatch(e.NewTextValue, "^[a-zA-ZÀ-ú\\s]+$");
-            if (e.NewTextValue.Length > 0)
+            bool isValid = Regex.IsMatch(e.NewTextValue ?? "", "^[a-zA-ZÀ-ú\\s]+$");
+            if (e.NewTextValue?.Length > 0)
             {
-                ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                ((Entry)sender).Text = isValid ? e.NewTextValue : e.OldTextValue;
             }
         }
 

@@ -12,6 +12,8 @@ namespace SELDERIA.Common.Entities
         public string cRutaDocumento { get; set; }
         public string cRutaRecibo { get; set; }
         public string cRutaDocumentoHijo { get; set; }
+        public string cRutaCarnetVacunacion { get; set; }
+        public string cRutaCertiAdulto { get; set; }
 
     }
 }

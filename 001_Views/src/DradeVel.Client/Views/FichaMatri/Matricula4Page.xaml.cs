@@ -19,11 +19,11 @@ namespace SELDERIA.Views
         #region *** Métodos ***
         private void TxtApeMaterno_TextChanged(object sender, TextChangedEventArgs e)
         {
-            bool rta = Regex.IsMatch(e.NewTextValue, @"^[a-zA-ZÀ-ú\s]+$");
+            bool rta = Regex.IsMatch(e.NewTextValue ?? "", @"^[a-zA-ZÀ-ú\s]+$");
 
-            if (e.NewTextValue.Length > 0)
+            if (e.NewTextValue?.Length > 0)
             {
-                ((Entry)sender).Text = rta ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                ((Entry)sender).Text = rta ? e.NewTextValue : e.OldTextValue;
             }
         }
         private void OcultarValidaciones()

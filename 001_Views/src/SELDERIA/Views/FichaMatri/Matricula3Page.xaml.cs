@@ -143,6 +143,8 @@ namespace SELDERIA.Views
         {
             try
             {
+                if (_listNacionalidad != null) return;
+
                 _listNacionalidad = await _client.GetListAsync<List<Nacionalidad>>(Constantes.UrlBase, Constantes.ServicePrefix, "/Nacionalidad");
 
                 cmbNacionalidad.ItemsSource = _listNacionalidad.Select(x => x.cDesNacionalidad).ToList();
