@@ -6,7 +6,6 @@ namespace SELDERIA.Droid {
 	/// <summary>
 	///  Resource container.
 	/// </summary>
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.93")]
 	public partial class Resource {
 		
 		public partial class Color {
