@@ -167,13 +167,13 @@ namespace SELDERIA.Tests
             phone.Employee();
             phone.Drawer(6);
             Assert.Contains("Picker cmbSugerenciaTipo: [Sugerencia | Reclamo | Felicitación] = (nada)", phone.Screen);
-            var sent = phone.Send("pick cmbSugerenciaTipo Reclamo", "type txtApePaterno Falta agua en el comedor", "sign signatureFirma", "tap btnGuardar");
+            var sent = phone.Send("pick cmbSugerenciaTipo Reclamo", "type txtDescripcion Falta agua en el comedor", "sign signatureFirma", "tap btnGuardar");
             Assert.Contains("ALERT Enviado: Se envió con éxito. [Aceptar]", sent);
             phone.Send("Aceptar");
             var stored = Assert.Single(phone.Portal.Sugerencias);
             Assert.Equal(2, stored.nIdTipoSugerencia);
             Assert.Equal("Falta agua en el comedor", stored.cDescripcion);
-            Assert.Contains("Editor txtApePaterno: \"\"", phone.Screen);
+            Assert.Contains("Editor txtDescripcion: \"\"", phone.Screen);
             Assert.Contains("SignaturePad signatureFirma: 0 trazos", phone.Screen);
             Assert.Contains("= (nada)", phone.Screen);
         }

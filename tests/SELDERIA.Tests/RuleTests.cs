@@ -289,11 +289,11 @@ namespace SELDERIA.Tests
             phone.Employee();
             phone.Drawer(6);
             phone.Send("tap btnGuardar");
-            foreach (var mark in new[] { "ltError_cmbSugerenciaTipo", "ltError_txtApePaterno", "ltError_firma" })
+            foreach (var mark in new[] { "ltError_cmbSugerenciaTipo", "ltError_txtDescripcion", "ltError_firma" })
                 Assert.Contains("Animation " + mark, phone.Screen);
             Assert.Contains("Label lbAdvertencia: Falta datos o son incorrectos", phone.Screen);
             phone.Send("pick cmbSugerenciaTipo Sugerencia", "sign signatureFirma", "tap btnGuardar");
-            Assert.Contains("Animation ltError_txtApePaterno", phone.Screen);
+            Assert.Contains("Animation ltError_txtDescripcion", phone.Screen);
             Assert.DoesNotContain("ltError_firma", phone.Screen);
             Assert.Empty(phone.Portal.Sugerencias);
         }

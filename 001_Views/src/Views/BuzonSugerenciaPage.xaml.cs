@@ -83,10 +83,10 @@ namespace SELDERIA.Views
                     iError++;
                 }
 
-                if (string.IsNullOrWhiteSpace(txtApePaterno.Text))
+                if (string.IsNullOrWhiteSpace(txtDescripcion.Text))
                 {
-                    ltError_txtApePaterno.IsVisible = true;
-                    ltError_txtApePaterno.Play();
+                    ltError_txtDescripcion.IsVisible = true;
+                    ltError_txtDescripcion.Play();
                     iError++;
                 }
 
@@ -106,7 +106,7 @@ namespace SELDERIA.Views
                     Sugerencia insert = new Sugerencia
                     {
                         nIdTrabajador = VariablesGlobales.nIdTrabajador,
-                        cDescripcion = txtApePaterno.Text,
+                        cDescripcion = txtDescripcion.Text,
                         nIdTipoSugerencia = _listTipoSugerencia.First(y => y.cNombre == cmbSugerenciaTipo.SelectedItem.ToString()).nId,
                         cFirma = base64,
                         nIdSysUsuario = VariablesGlobales.IdUsuario,
@@ -118,7 +118,7 @@ namespace SELDERIA.Views
 
                     if (intSucess > 0)
                     {
-                        txtApePaterno.Text = "";
+                        txtDescripcion.Text = "";
                         signatureFirma.Clear();
                         cmbSugerenciaTipo.SelectedItem = null;
 
@@ -155,11 +155,11 @@ namespace SELDERIA.Views
         private void OcultarValidaciones()
         {
             ltError_cmbSugerenciaTipo.IsVisible = false;
-            ltError_txtApePaterno.IsVisible = false;
+            ltError_txtDescripcion.IsVisible = false;
             ltError_firma.IsVisible = false;
         }
 
-        private void BtnLimpiarFirma2_Clicked(object sender, EventArgs e)
+        private void BtnLimpiarFirma_Clicked(object sender, EventArgs e)
         {
             signatureFirma.Clear();
         }
