@@ -71,12 +71,12 @@ namespace SELDERIA.Tests
             phone.Drawer(0);
             foreach (var year in new[] { 2022, 2021, 2023 })
             {
-                phone.Send("tap imgButton23");
+                phone.Send("tap btnCambiarAnio");
                 Assert.Contains("=== Boletas " + year + " (BoletaPage) ===", phone.Screen);
                 Assert.Contains("0: " + year + " - Marzo", phone.Screen);
                 Assert.DoesNotContain("2020", phone.Screen);
             }
-            phone.Send("tap imgButton23", "tap imgButton23", "select listDatos 0", "sign signatureFirma");
+            phone.Send("tap btnCambiarAnio", "tap btnCambiarAnio", "select listDatos 0", "sign signatureFirma");
             Assert.Contains("ALERT Error: El documento no está disponible.", phone.Send("tap Aceptar"));
             Assert.Empty(phone.Portal.LogFormulario);
         }
@@ -143,7 +143,7 @@ namespace SELDERIA.Tests
             var token = VariablesGlobales.Token;
             VariablesGlobales.Token = "vencido";
             Assert.Contains("ALERT Error: Código : 401", phone.Drawer(item));
-            phone.Send("Aceptar", item == 0 ? "tap imgButton23" : "");
+            phone.Send("Aceptar", item == 0 ? "tap btnCambiarAnio" : "");
             VariablesGlobales.Token = token;
             phone.Drawer(item);
             VariablesGlobales.Token = "vencido";

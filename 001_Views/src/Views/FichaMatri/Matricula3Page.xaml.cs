@@ -194,7 +194,7 @@ namespace SELDERIA.Views
         }
         #endregion
 
-        private async void cmbNacimiento_SelectedIndexChanged(object sender, EventArgs e)
+        private async void cmbNacionalidad_SelectedIndexChanged(object sender, EventArgs e)
         {
             try
             {

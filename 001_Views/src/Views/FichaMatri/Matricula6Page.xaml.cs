@@ -75,7 +75,7 @@ namespace SELDERIA.Views
             }
         }
 
-        private void Button_Clicked(object sender, EventArgs e)
+        private void BtnLimpiar_Clicked(object sender, EventArgs e)
         {
             this.signatureFirma.Clear();
         }
