@@ -32,7 +32,7 @@ namespace SELDERIA.Views
         protected override void OnAppearing()
         {
             InitializePickers();
-            StarAnimation();
+            StartAnimation();
         }
 
         private async void BtnAtras_Clicked(object sender, EventArgs e)
@@ -169,7 +169,7 @@ namespace SELDERIA.Views
             ltError_cmbSucursal.IsVisible = false;
         }
 
-        private async void StarAnimation()
+        private async void StartAnimation()
         {
             await pbRegistro.ProgressTo(0.25, 1500, Easing.Linear);
         }

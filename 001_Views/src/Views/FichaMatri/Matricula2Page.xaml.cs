@@ -29,7 +29,7 @@ namespace SELDERIA.Views
         protected override void OnAppearing()
         {
             InitializePickers();
-            StarAnimation();
+            StartAnimation();
         }
         private async void BtnAtras_Clicked(object sender, EventArgs e)
         {
@@ -176,7 +176,7 @@ namespace SELDERIA.Views
             ltError_cmbZona.IsVisible = true; ltError_txtZona.IsVisible = true;
         }
 
-        private async void StarAnimation()
+        private async void StartAnimation()
         {
             await pbRegistro.ProgressTo(0.50, 1500, Easing.Linear);
         }

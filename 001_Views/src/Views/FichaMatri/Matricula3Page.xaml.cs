@@ -29,7 +29,7 @@ namespace SELDERIA.Views
         protected override void OnAppearing()
         {
             InitializePickers();
-            StarAnimation();
+            StartAnimation();
         }
 
         #region Controles
@@ -188,7 +188,7 @@ namespace SELDERIA.Views
             ltError_dtpFecNacimiento.IsVisible = true;
         }
 
-        private async void StarAnimation()
+        private async void StartAnimation()
         {
             await pbRegistro.ProgressTo(0.75, 1500, Easing.Linear);
         }

@@ -52,7 +52,7 @@ namespace SELDERIA.Views
             ltError_cmbSitEducativa.IsVisible = true;
             ltError_cmbAfirHijosMen.IsVisible = true;
         }
-        private async void StarAnimation()
+        private async void StartAnimation()
         {
             await pbRegistro.ProgressTo(1, 1500, Easing.Linear);
         }

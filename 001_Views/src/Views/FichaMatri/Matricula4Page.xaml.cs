@@ -44,7 +44,7 @@ namespace SELDERIA.Views
         protected override void OnAppearing()
         {
             InitializePickers();
-            StarAnimation();
+            StartAnimation();
         }
 
         private async void BtnAtras_Clicked(object sender, EventArgs e)

@@ -32,7 +32,7 @@ namespace SELDERIA.Views.FichaMatricula
             InitializePickers();
         }
 
-        private async void StarAnimation()
+        private async void StartAnimation()
         {
             await pbRegistro.ProgressTo(1, 1500, Easing.Linear);
         }
