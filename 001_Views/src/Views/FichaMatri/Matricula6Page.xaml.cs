@@ -93,7 +93,7 @@ namespace SELDERIA.Views
             fileResult.FileName = VariablesGlobales.gvPostulante.cNumTipDocumento + extension;
             var streamName = fileResult.FileName;
             var streamData = await fileResult.OpenReadAsync();
-            int numero = await _client.UploadImage1Async(Constantes.UrlBase, Constantes.ServicePrefix, "/ContenedorP/iqfapp-postulante-imagen/" + carpeta, streamData, streamName);
+            int numero = await _client.UploadImageAsync(Constantes.UrlBase, Constantes.ServicePrefix, "/ContenedorP/iqfapp-postulante-imagen/" + carpeta, streamData, streamName);
             string Ruta = Constantes.UrlBase + Constantes.ServicePrefix + "/ContenedorP/iqfapp-postulante-imagen/" + carpeta + "/" + streamName;
             switch (Tipo)
             {

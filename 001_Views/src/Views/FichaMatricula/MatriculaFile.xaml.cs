@@ -81,7 +81,7 @@ namespace SELDERIA.Views.FichaMatricula
 
             Stream stream = await fileResult.OpenReadAsync();
 
-            int IdRetorno = await _client.UploadImage1Async(Constantes.UrlBase, Constantes.ServicePrefix, @"/ContenedorP/iqfapp-postulante-imagen/" + carpeta, stream, streamName);
+            int IdRetorno = await _client.UploadImageAsync(Constantes.UrlBase, Constantes.ServicePrefix, @"/ContenedorP/iqfapp-postulante-imagen/" + carpeta, stream, streamName);
             string URLImagen = Constantes.UrlBase
                 + Constantes.ServicePrefix + @"/ContenedorP/iqfapp-postulante-imagen/" + carpeta + "/" + streamName;
 

@@ -235,7 +235,7 @@ namespace SELDERIA.Common.Services
             }
         }
 
-        public async Task<int> UploadImage2Async(string urlBase, string servicePrefix, string controller, byte[] bimage, string streamName)
+        public async Task<int> UploadImageAsync(string urlBase, string servicePrefix, string controller, byte[] bimage, string streamName)
         {
             try
             {
@@ -266,7 +266,7 @@ namespace SELDERIA.Common.Services
             }
         }
 
-        public async Task<int> UploadImage1Async(string urlBase, string servicePrefix, string controller, Stream simage, string streamName)
+        public async Task<int> UploadImageAsync(string urlBase, string servicePrefix, string controller, Stream simage, string streamName)
         {
             try
             {
