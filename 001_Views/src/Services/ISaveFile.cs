@@ -2,7 +2,7 @@ namespace SELDERIA.Services
 {
     public interface ISaveFile
     {
-        string saveFile(byte[] bytes, string FilaName, string FilaExtension);
+        string saveFile(byte[] bytes, string FileName, string FileExtension);
         string GetLocalFilePath(string FileName);
     }
 }

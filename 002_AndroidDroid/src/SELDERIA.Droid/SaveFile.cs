@@ -9,13 +9,13 @@ namespace SELDERIA.Droid
     public class SaveFile : ISaveFile
     {
         // the device's Download folder
-        public string saveFile(byte[] bytes, string FilaName, string FilaExtension)
+        public string saveFile(byte[] bytes, string FileName, string FileExtension)
         {
             try
             {
                 string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Download");
                 Directory.CreateDirectory(folder);
-                string path = Path.Combine(folder, FilaName + FilaExtension);
+                string path = Path.Combine(folder, FileName + FileExtension);
                 File.WriteAllBytes(path, bytes);
                 return path;
             }
