@@ -39,9 +39,9 @@ namespace SELDERIA.Views
         {
             try
             {
-                string apirControler = "/Planilla/Boleta?pIdSysUsuario=" + VariablesGlobales.IdUsuario.ToString() + "&pIdTrabajador=" + VariablesGlobales.nIdTrabajador + "&pIdTrabPlanilla=" + VariablesGlobales.nIdTrabPlanilla + "&pIdPlanilla=" + VariablesGlobales.nIdPlanilla + "&pIdEmpresa=1";
+                string apiController = "/Planilla/Boleta?pIdSysUsuario=" + VariablesGlobales.IdUsuario.ToString() + "&pIdTrabajador=" + VariablesGlobales.nIdTrabajador + "&pIdTrabPlanilla=" + VariablesGlobales.nIdTrabPlanilla + "&pIdPlanilla=" + VariablesGlobales.nIdPlanilla + "&pIdEmpresa=1";
 
-                var lista = await _client.GetListAsync<List<Boleta>>(Constantes.UrlBase, Constantes.ServicePrefix, apirControler, Constantes.TokenType, VariablesGlobales.Token);
+                var lista = await _client.GetListAsync<List<Boleta>>(Constantes.UrlBase, Constantes.ServicePrefix, apiController, Constantes.TokenType, VariablesGlobales.Token);
                 _lista = lista;
                 _AnioMax = _lista.Select(t => t.nAnio).DefaultIfEmpty(DateTime.Now.Year).Max();
                 _Anio = _AnioMax;
@@ -112,8 +112,8 @@ namespace SELDERIA.Views
 
                 string Directorio = _entidad.nAnio.ToString() + "/" + _entidad.cCarpeta + "/" + _entidad.cNomArchBolExt;
 
-                string cSAS = "<SAS_KEY>";
-                string DirectorioProp = "/Contenedor/iqfapp-usuario-boleta/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + cSAS;
+                string clave2 = "<SAS_KEY>";
+                string DirectorioProp = "/Contenedor/iqfapp-usuario-boleta/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + clave2;
 
                 var archivo = await _client.DownloadImageAsync(Constantes.UrlBase, Constantes.ServicePrefix, DirectorioProp, Constantes.TokenType, VariablesGlobales.Token);
 
@@ -230,8 +230,8 @@ namespace SELDERIA.Views
 
                 string Directorio = item.nAnio.ToString() + "/" + item.cCarpeta + "/" + item.cNomArchBolExt;
 
-                string cSAS = "<SAS_KEY>";
-                string urlBase = "/Contenedor/iqfapp-usuario-boleta/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + cSAS;
+                string clave2 = "<SAS_KEY>";
+                string urlBase = "/Contenedor/iqfapp-usuario-boleta/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + clave2;
 
                 using (var client = new HttpClient())
                 {

@@ -60,14 +60,14 @@ namespace SELDERIA.Views {
                 slComunicado.IsVisible = false;
 
                 string Directorio = "Comunicados/" + item.cNombreBlobExt;
-                string otpcode = "<OTP_CODE>"; 
+                string clave2 = "<OTP_CODE>"; 
                 
-                string url_dev = "/Contenedor/iqfapp-usuario/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&" + "Clave2=" + otpcode;
+                string rutaArchivo = "/Contenedor/iqfapp-usuario/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&" + "Clave2=" + clave2;
 
-                var mibyte = await _client.DownloadImageAsync(Constantes.UrlBase, Constantes.ServicePrefix,
-                    url_dev, Constantes.TokenType, VariablesGlobales.Token);
+                var archivo = await _client.DownloadImageAsync(Constantes.UrlBase, Constantes.ServicePrefix,
+                    rutaArchivo, Constantes.TokenType, VariablesGlobales.Token);
 
-                if( mibyte == null ) {
+                if( archivo == null ) {
                     slLoad.IsVisible = false;
                     slComunicado.IsVisible = true;
 
@@ -77,7 +77,7 @@ namespace SELDERIA.Views {
 
                 var docfolder = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
                 var filenameTemp = System.IO.Path.Combine(docfolder, item.cNombreBlobExt);
-                System.IO.File.WriteAllBytes(filenameTemp, mibyte);
+                System.IO.File.WriteAllBytes(filenameTemp, archivo);
 
 
                 if (Device.RuntimePlatform == "iOS") {
@@ -119,7 +119,7 @@ namespace SELDERIA.Views {
 
                     } else if( action == "Descargar") {
 
-                        var docpath = DependencyService.Get<ISaveFile>().saveFile(mibyte, item.cNombreBlob, ".pdf");
+                        var docpath = DependencyService.Get<ISaveFile>().saveFile(archivo, item.cNombreBlob, ".pdf");
 
                         if (docpath == null) {
                             await DisplayAlert("Error", "No se puede guardar el documento.\nVerificar los permisos.", "Aceptar");

@@ -67,10 +67,10 @@ namespace SELDERIA.Views
                 slManual.IsVisible = false;
                 string Directorio = "Manuales/" + item.cNombreBlobExt;
 
-                string nIdUsuarioToken = "YOUR_USER_TOKEN";
-                var path2 = "/Contenedor/iqfapp-usuario/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + nIdUsuarioToken;
+                string clave2 = "YOUR_USER_TOKEN";
+                var rutaArchivo = "/Contenedor/iqfapp-usuario/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + clave2;
 
-                var bytes = await _client.DownloadImageAsync(Constantes.UrlBase, Constantes.ServicePrefix, path2, Constantes.TokenType, VariablesGlobales.Token);
+                var bytes = await _client.DownloadImageAsync(Constantes.UrlBase, Constantes.ServicePrefix, rutaArchivo, Constantes.TokenType, VariablesGlobales.Token);
 
                 if (bytes == null)
                 {
@@ -99,9 +99,9 @@ namespace SELDERIA.Views
                     {
                         await Permissions.RequestAsync<Permissions.StorageWrite>();
                     }
-                    string reponse = await DisplayActionSheet("¿Que acción desea realizar con el documento?", "Cancelar", null, "Abrir", "Descargar");
+                    string respuesta = await DisplayActionSheet("¿Que acción desea realizar con el documento?", "Cancelar", null, "Abrir", "Descargar");
 
-                    if (reponse == "Abrir")
+                    if (respuesta == "Abrir")
                     {
                         
                         var uri = new Uri(filenametemp);
@@ -118,7 +118,7 @@ namespace SELDERIA.Views
                             await DisplayAlert("Error", "No se encontró ningún visor disponible.\nIntente descargar el documento.\nSe recomienda instalar un visor de PDF.", "Aceptar");
                             return;
                         }
-                    }else if(reponse == "Descargar")
+                    }else if(respuesta == "Descargar")
                     {
                         if (DependencyService.Get<ISaveFile>().saveFile(bytes, item.cNombreBlob, ".pdf") != null)
                         {

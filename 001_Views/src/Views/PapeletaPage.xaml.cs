@@ -57,8 +57,8 @@ namespace SELDERIA.Views
                            Constantes.TokenType,
                            VariablesGlobales.Token);
 
-                ObservableCollection<Papeleta> _clone = new ObservableCollection<Papeleta>(_lista);
-                listDatos.ItemsSource = _clone;
+                ObservableCollection<Papeleta> papeletas = new ObservableCollection<Papeleta>(_lista);
+                listDatos.ItemsSource = papeletas;
             
             }
             catch (APIException ex)
@@ -126,8 +126,8 @@ namespace SELDERIA.Views
                 
                 
                 string Directorio = _entidad.nAnio.ToString() + "/" + _entidad.cCarpeta + "/" + _entidad.cNomArchBolExt;
-                string Key = "YOUR_CONTAINER_KEY";
-                string ruta = "/Contenedor/iqfapp-usuario-boleta/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + Key;
+                string clave2 = "YOUR_CONTAINER_KEY";
+                string ruta = "/Contenedor/iqfapp-usuario-boleta/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + clave2;
                
                 byte[] archivo = await _client.DownloadImageAsync(
                           Constantes.UrlBase,
@@ -186,8 +186,8 @@ namespace SELDERIA.Views
                         }
                     else if (respuesta == "Descargar")
                     {
-                    var hola = DependencyService.Get<ISaveFile>().saveFile(archivo,_entidad.cNomArchBol, ".pdf");
-                        if (hola == null)
+                    var filePath = DependencyService.Get<ISaveFile>().saveFile(archivo,_entidad.cNomArchBol, ".pdf");
+                        if (filePath == null)
                         {
                             await DisplayAlert("Error", "No se puede guardar el documento.\nVerificar los permisos.", "Aceptar");
                             return;
@@ -201,7 +201,7 @@ namespace SELDERIA.Views
                         }
 
                     }
-                    SysLogFormulario entity1 = new SysLogFormulario
+                    SysLogFormulario entidadSysLogFormulario = new SysLogFormulario
                     {
                         nIdSysUsuario = VariablesGlobales.IdUsuario,
                         nIdSysLogAcceso = VariablesGlobales.IdSysLog,
@@ -219,7 +219,7 @@ namespace SELDERIA.Views
                         Constantes.UrlBase,
                         Constantes.ServicePrefix,
                         "/SysUsuario/SysLogFormulario",
-                        entity1,
+                        entidadSysLogFormulario,
                         Constantes.TokenType,
                         VariablesGlobales.Token);
                 
@@ -246,8 +246,8 @@ namespace SELDERIA.Views
 
                 
                 string Directorio = oDatos.nAnio.ToString() + "/" + oDatos.cCarpeta + "/" + oDatos.cNomArchBolExt;
-                string Key = "YOUR_CONTAINER_KEY";
-                string urlBase = "/Contenedor/iqfapp-usuario-boleta/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + Key;
+                string clave2 = "YOUR_CONTAINER_KEY";
+                string urlBase = "/Contenedor/iqfapp-usuario-boleta/" + Directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2=" + clave2;
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -280,17 +280,17 @@ namespace SELDERIA.Views
                                     VariablesGlobales.Token);
                             if (i > 0)
                             {
-                                byte[] _lstSorted = await _client.DownloadImageAsync(
+                                byte[] archivo = await _client.DownloadImageAsync(
                                        Constantes.UrlBase,
                                        Constantes.ServicePrefix,
                                        urlBase);
-                                if (_lstSorted == null)
+                                if (archivo == null)
                                 {
                                     await DisplayAlert("Error - " + Title, "No esta disponible.", "Aceptar");
                                     return;
                                 }
                                 //send PDF
-                                string FileName = DependencyService.Get<ISaveFile>().saveFile(_lstSorted, oDatos.cNomArchBol, ".pdf");
+                                string FileName = DependencyService.Get<ISaveFile>().saveFile(archivo, oDatos.cNomArchBol, ".pdf");
                                 await Xamarin.Essentials.Launcher.OpenAsync(new OpenFileRequest()
                                 {
                                     File = new ReadOnlyFile(FileName)
@@ -341,21 +341,21 @@ namespace SELDERIA.Views
             signatureFirma.Clear();
 
 
-            string s = Convert.ToBase64String(((MemoryStream)stream).ToArray());
+            string firma = Convert.ToBase64String(((MemoryStream)stream).ToArray());
 
             
             Papeleta pa = new Papeleta
             {
                 nId = _entidad.nId,
-                cFirma = s,
+                cFirma = firma,
                 cUsuarioModificacion = VariablesGlobales.CodUsuario
             };
 
 
-            Int32 li = 0;
+            Int32 nResult = 0;
             try
             {
-                li = await _client.PutAsync<Int32>(
+                nResult = await _client.PutAsync<Int32>(
                         Constantes.UrlBase,
                         Constantes.ServicePrefix,
                         "/Papeleta/ActualizarFirma",
@@ -368,7 +368,7 @@ namespace SELDERIA.Views
                 await DisplayAlert("Error", "Código : " + ex.StatusCode.ToString() + "\nMensaje: " + ex.Content, "Aceptar");
                 return;
             }
-            if (li > 0)
+            if (nResult > 0)
             {
                 ProcesoDocumento();
             }

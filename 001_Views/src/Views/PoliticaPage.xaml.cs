@@ -31,8 +31,8 @@ namespace SELDERIA.Views
             try
             {
                 _lista = await _client.GetListAsync<List<Politica>>(Constantes.UrlBase, Constantes.ServicePrefix, "/Planilla/Politica?pIdSysUsuario=" + VariablesGlobales.IdUsuario + "&pIdTrabajador=" + VariablesGlobales.nIdTrabajador + "&pIdTrabPlanilla=" + VariablesGlobales.nIdTrabPlanilla + "&pIdPlanilla=" + VariablesGlobales.nIdPlanilla + "&pIdEmpresa=" + 1, Constantes.TokenType, VariablesGlobales.Token);
-                var oListaPago = new ObservableCollection<Politica>(_lista);
-                listDatos.ItemsSource = oListaPago;
+                var politicas = new ObservableCollection<Politica>(_lista);
+                listDatos.ItemsSource = politicas;
             }
             catch (APIException ex)
             {
@@ -65,9 +65,9 @@ namespace SELDERIA.Views
                 slPolitica.IsVisible = false;
 
                 string Directorio = "Politicas/" + item.cNombreBlobExt;
-                string nsKey = "YOUR_CONTAINER_KEY";
+                string clave2 = "YOUR_CONTAINER_KEY";
 
-                string uri = "/Contenedor/iqfapp-usuario/" + Directorio + "?Clave1=" + SELDERIA.Helpers.VariablesGlobales.TokenBlob + "&Clave2=" + nsKey;
+                string uri = "/Contenedor/iqfapp-usuario/" + Directorio + "?Clave1=" + SELDERIA.Helpers.VariablesGlobales.TokenBlob + "&Clave2=" + clave2;
 
                 var archivo = await _client.DownloadImageAsync(Constantes.UrlBase, Constantes.ServicePrefix, uri, Constantes.TokenType, VariablesGlobales.Token);
 

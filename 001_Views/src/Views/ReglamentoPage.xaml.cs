@@ -69,9 +69,9 @@ namespace SELDERIA.Views
                 slLoad.IsVisible = true;
                 slReglamento.IsVisible = false;
                 string directorio = "Reglamentos/" + item.cNombreBlobExt;
-                string fotocheckPass = "<CONTAINER_ACCESS_KEY>";
+                string clave2 = "<CONTAINER_ACCESS_KEY>";
                 string rutaArchivo = "/Contenedor/iqfapp-usuario/" + directorio + "?Clave1=" + VariablesGlobales.TokenBlob + "&Clave2="
-                    + fotocheckPass;
+                    + clave2;
                 var archivo = await _client.DownloadImageAsync(
                 Constantes.UrlBase, Constantes.ServicePrefix, rutaArchivo, Constantes.TokenType, VariablesGlobales.Token);
                 if (archivo == null)
