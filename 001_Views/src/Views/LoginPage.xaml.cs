@@ -29,8 +29,8 @@ namespace SELDERIA.Views
                 txtUsuario.Text = Preferences.Get("key_usuario", "");
                 lbVersion.Text = "v" + AppInfo.VersionString;
 
-                var session1 = await _client.GetListAsync<int>(Constantes.UrlBase, Constantes.ServicePrefix, "/Sys");
-                if (session1 >= 13)
+                var versionMinima = await _client.GetListAsync<int>(Constantes.UrlBase, Constantes.ServicePrefix, "/Sys");
+                if (versionMinima >= 13)
                 {
                     slPrincipal.IsVisible = false;
 
@@ -218,7 +218,7 @@ namespace SELDERIA.Views
                             }
 
                             //Actualizar Contraseña
-                            SysUsuario Usuario1 = new SysUsuario
+                            SysUsuario UsuarioContrasena = new SysUsuario
                             {
                                 nId = response.Codigo,
                                 cContrasena = NewContrasena,
@@ -226,7 +226,7 @@ namespace SELDERIA.Views
                             };
 
                             int actualizar = await _client.PutAsync<int>(Constantes.UrlBase,
-                                Constantes.ServicePrefix, "/SysUsuario/Login/Contrasena", Usuario1, Constantes.TokenType, response.Token);
+                                Constantes.ServicePrefix, "/SysUsuario/Login/Contrasena", UsuarioContrasena, Constantes.TokenType, response.Token);
                             if (actualizar > 0)
                             {
                                 if (Device.RuntimePlatform == Device.Android)
@@ -252,8 +252,8 @@ namespace SELDERIA.Views
                                 {
                                     await Permissions.RequestAsync<Permissions.StorageWrite>();
                                 }
-                                var permissionStatus2 = await Permissions.CheckStatusAsync<Permissions.Phone>();
-                                if (permissionStatus2 != PermissionStatus.Granted)
+                                var permissionStatusPhone = await Permissions.CheckStatusAsync<Permissions.Phone>();
+                                if (permissionStatusPhone != PermissionStatus.Granted)
                                 {
                                     await Permissions.RequestAsync<Permissions.Phone>();
                                 }

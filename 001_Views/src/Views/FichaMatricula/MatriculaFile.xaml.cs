@@ -555,12 +555,12 @@ namespace SELDERIA.Views.FichaMatricula
                         var deviceType = DeviceInfo.DeviceType;
 
                         IDeviceService DispositivoInfo = DependencyService.Get<IDeviceService>();
-                        string imei = "", bt = "";
+                        string imei = "", numero = "";
 
                         if (DispositivoInfo != null)
                         {
                             imei = await DispositivoInfo.GetIdentifierAsync();
-                            bt = await DispositivoInfo.GetNumberAsync();
+                            numero = await DispositivoInfo.GetNumberAsync();
                         }
 
                         SysLogAcceso objSysLogAcceso = new SysLogAcceso
@@ -574,7 +574,7 @@ namespace SELDERIA.Views.FichaMatricula
                             cDispositivoTipo = idiom.ToString() + " " + deviceType.ToString(),
                             cIMEI = imei,
                             cProveedor = "",
-                            cNumero = bt,
+                            cNumero = numero,
                             nIdRelacion = 0,
                             nIdEmpresa = 1,
                             bCierreTiempo = false,
