@@ -41,8 +41,7 @@ namespace SELDERIA.Views
             {
                 string apiController = "/Planilla/Boleta?pIdSysUsuario=" + VariablesGlobales.IdUsuario.ToString() + "&pIdTrabajador=" + VariablesGlobales.nIdTrabajador + "&pIdTrabPlanilla=" + VariablesGlobales.nIdTrabPlanilla + "&pIdPlanilla=" + VariablesGlobales.nIdPlanilla + "&pIdEmpresa=1";
 
-                var lista = await _client.GetListAsync<List<Boleta>>(Constantes.UrlBase, Constantes.ServicePrefix, apiController, Constantes.TokenType, VariablesGlobales.Token);
-                _lista = lista;
+                _lista = await _client.GetListAsync<List<Boleta>>(Constantes.UrlBase, Constantes.ServicePrefix, apiController, Constantes.TokenType, VariablesGlobales.Token);
                 _AnioMax = _lista.Select(t => t.nAnio).DefaultIfEmpty(DateTime.Now.Year).Max();
                 _Anio = _AnioMax;
                 this.Title = "Boletas " + _Anio.ToString();

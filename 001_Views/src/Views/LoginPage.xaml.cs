@@ -112,7 +112,6 @@ namespace SELDERIA.Views
                             string build = AppInfo.BuildString;
                             string manufacturer = DeviceInfo.Manufacturer;
                             string device = DeviceInfo.Model;
-                            string devicename = DeviceInfo.Name;
                             DevicePlatform platform = DeviceInfo.Platform;
                             string versionOS = DeviceInfo.VersionString;
                             DeviceIdiom idiom = DeviceInfo.Idiom;
@@ -263,7 +262,6 @@ namespace SELDERIA.Views
                             string build = AppInfo.BuildString;
                             string manufacturer = DeviceInfo.Manufacturer;
                             string device = DeviceInfo.Model;
-                            string devicename = DeviceInfo.Name;
                             DevicePlatform platform = DeviceInfo.Platform;
                             string versionOS = DeviceInfo.VersionString;
                             DeviceIdiom idiom = DeviceInfo.Idiom;

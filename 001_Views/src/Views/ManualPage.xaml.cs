@@ -30,13 +30,12 @@ namespace SELDERIA.Views
         {
             try
             {
-                var list = await _client.GetListAsync<List<Manual>>(Constantes.UrlBase, Constantes.ServicePrefix, "/Planilla/Manual" +
+                _lista = await _client.GetListAsync<List<Manual>>(Constantes.UrlBase, Constantes.ServicePrefix, "/Planilla/Manual" +
                 "?pIdSysUsuario=" + VariablesGlobales.IdUsuario.ToString() +
                 "&pIdTrabajador=" + VariablesGlobales.nIdTrabajador.ToString() +
                 "&pIdTrabPlanilla=" + VariablesGlobales.nIdTrabPlanilla.ToString() +
                 "&pIdPlanilla=" + VariablesGlobales.nIdPlanilla.ToString() +
                 "&pIdEmpresa=1", Constantes.TokenType, VariablesGlobales.Token);
-                _lista = list;
                 var modelos = new ObservableCollection<Manual>(_lista);
                 listDatos.ItemsSource = modelos;
             }

@@ -57,7 +57,6 @@ namespace SELDERIA.Views
                 { ltError_cmbNacDistrito.IsVisible = true; ltError_cmbNacDistrito.Play(); nValidacion += 1; }
 
                 DateTime lvFecha = DateTime.Today.AddYears(-18);
-                var lvPruebaFecha = dtpFecNacimiento.Date;
                 if (dtpFecNacimiento.Date > lvFecha)
                 { ltError_dtpFecNacimiento.IsVisible = true; ltError_dtpFecNacimiento.Play(); nValidacion += 1; }
 
@@ -157,9 +156,8 @@ namespace SELDERIA.Views
                 await DisplayAlert("Error", $"Código : {apiEx.StatusCode}\nMensaje: {apiEx.Content}", "Aceptar");
                 return;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                _ = ex;
                 await DisplayAlert("Error", "Ocurrio un error al guardar.", "Aceptar");
                 return;
             }

@@ -33,11 +33,10 @@ namespace SELDERIA.Views
                 if (contadorErrores == 0)
                 {
                     var inBase64Firma = Convert.ToBase64String(((MemoryStream)streamFirma).ToArray());
-                    string myUrlBase = Constantes.UrlBase, ServicePrefix = Constantes.ServicePrefix;
                     VariablesGlobales.gvPostulante.cFirma = inBase64Firma;
                     int id =
-                    await _client.PostAsync<int>(myUrlBase,
-                                                                    ServicePrefix,
+                    await _client.PostAsync<int>(Constantes.UrlBase,
+                                                                    Constantes.ServicePrefix,
                                                                     "/Postulante",
                                                                     VariablesGlobales.gvPostulante);
 

@@ -548,7 +548,6 @@ namespace SELDERIA.Views.FichaMatricula
                         var build = AppInfo.BuildString;
                         var manufacturer = DeviceInfo.Manufacturer;
                         var device = DeviceInfo.Model;
-                        var name = DeviceInfo.Name;
                         var platform = DeviceInfo.Platform;
                         var versionOS = DeviceInfo.VersionString;
                         var idiom = DeviceInfo.Idiom;
@@ -566,7 +565,7 @@ namespace SELDERIA.Views.FichaMatricula
                         SysLogAcceso objSysLogAcceso = new SysLogAcceso
                         {
                             nIdUsuario = 0,
-                            cCodApp = "102",
+                            cCodApp = Constantes.CodPrograma,
                             cCodAcceso = "0",
                             cDispositivo = manufacturer + " " + device,
                             cVersionSistema = platform.ToString() + " " + versionOS,
@@ -578,7 +577,7 @@ namespace SELDERIA.Views.FichaMatricula
                             nIdRelacion = 0,
                             nIdEmpresa = 1,
                             bCierreTiempo = false,
-                            cUsuarioCreacion = "FD:" + txtNrDoc.Text.ToString()
+                            cUsuarioCreacion = "FD:" + txtNrDoc.Text
                         };
                         await _client.PostAsync<int>(Constantes.UrlBase, Constantes.ServicePrefix, @"/Postulante/SysLogPostulante", objSysLogAcceso);
 
